@@ -230,8 +230,8 @@ namespace CRC_Data_Hunter
                 }
 
                 // データチェック：数値
-                if( (wData < 1) || (wData > DATASIZE_MAX) ){
-                    ResultTbox.Text = "> 設定エラー：「 固定データ設定 」の「 バイト位置 」は、１～１００の範囲で入力してください。";
+                if( (wData < 1) || (wData > DataNum) ){
+                    ResultTbox.Text = "> 設定エラー：「 固定データ設定 」の「 バイト位置 」は、１～「 データバイト数 」の範囲で入力してください。";
                     return;
                 }
                 FixByte[i] = wData;
