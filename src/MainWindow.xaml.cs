@@ -234,6 +234,11 @@ namespace CRC_Data_Hunter
                     ResultTbox.Text = "> 設定エラー：「 固定データ設定 」の「 バイト位置 」は、１～「 データバイト数 」の範囲で入力してください。";
                     return;
                 }
+                // データチェック：重複
+                if( FixMark[wData-1] == 1 ){
+                    ResultTbox.Text = "> 設定エラー：「 固定データ設定 」の「 バイト位置 」が重複しています。";
+                    return;
+                }
                 FixByte[i] = wData;
 
                 // データチェック：数値
