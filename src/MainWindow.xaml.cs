@@ -161,7 +161,7 @@ namespace CRC_Data_Hunter
         private void StartBtn_Click(object sender, RoutedEventArgs e)
         {
 	        Int16 wData;
-	        Int16 i, j;
+	        Int16 i;
 
             // データチェック
             if( !Int16.TryParse(ByteNumTbox.Text, NumberStyles.Integer, CultureInfo.InvariantCulture, out wData) 
