@@ -129,8 +129,8 @@ namespace CRC_Data_Hunter
         {
             Int16 i;
 
-            for( i=0 ; i<FreeNum ; i++ ){
-                FreeData[i] = DataRngMin;
+            for( i=0 ; i<size ; i++ ){
+                data[i] = min;
             }
         }
 
